@@ -238,7 +238,14 @@ namespace Tf_Wpf_OmegaCsv_Client
 
         private async void ExportNow_Click(object sender, RoutedEventArgs e)
         {
-            await Export();
+            try
+            {
+                await Export();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show($"Exporten misslyckades: {ex.Message}");
+            }
         }
 
         private void Start_Click(object sender, RoutedEventArgs e)
@@ -271,7 +278,15 @@ namespace Tf_Wpf_OmegaCsv_Client
                 return;
             }
 
-            await Export();
+            // A failed export is shown and the timer keeps ticking, as for the checks in Export.
+            try
+            {
+                await Export();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show($"Exporten misslyckades: {ex.Message}");
+            }
         }
 
         private void UpdateUiRunning(bool running)
