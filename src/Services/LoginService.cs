@@ -17,13 +17,12 @@ namespace Tf_Wpf_OmegaCsv_Client.Services
 
     public class LoginService
     {
-        private readonly HttpClient _http;
+        // One service is built per login click, so all of them share one HttpClient.
+        private static readonly HttpClient _http = new HttpClient();
         private readonly string _baseUrl;
 
         public LoginService(IConfiguration config)
         {
-            // Each LoginService owns its own HttpClient, and one service is built per login click.
-            _http = new HttpClient();
             _baseUrl = config["ApiSettings:BaseUrl"];
 
             // Checked here so a missing base URL fails before any request is sent.
@@ -39,12 +38,14 @@ namespace Tf_Wpf_OmegaCsv_Client.Services
                 password = password
             };
 
-            var response = await _http.PostAsJsonAsync(
+            using var response = await _http.PostAsJsonAsync(
                 _baseUrl + "/api/auth/login", request);
 
-            // Every non-success status is reported as wrong credentials.
-            if (!response.IsSuccessStatusCode)
+            // Only 401 means wrong credentials; any other failure is reported as a server error.
+            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                 throw new Exception("Felaktigt användarnamn eller lösenord");
+            if (!response.IsSuccessStatusCode)
+                throw new Exception($"Fel från servern: {response.StatusCode}");
 
             var result = await response.Content.ReadFromJsonAsync<LoginResult>();
             return result!.token;
