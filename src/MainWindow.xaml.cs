@@ -14,7 +14,6 @@ using WinForms = System.Windows.Forms;
 
 namespace Tf_Wpf_OmegaCsv_Client
 {
-    using System.Text.Json;
     using System.IO;
     using Tf_Wpf_OmegaCsv_Client.Models;
     using Tf_Wpf_OmegaCsv_Client.Services;
@@ -40,12 +39,10 @@ namespace Tf_Wpf_OmegaCsv_Client
             // appsettings.json and IntervalBox to index 0, so saved values replace those defaults.
             this.Loaded += (_, __) => LoadSettings();
 
-            IConfigurationRoot configBuilder = new ConfigurationBuilder()
+            _configuration = new ConfigurationBuilder()
                 .SetBasePath(AppContext.BaseDirectory)
                 .AddJsonFile("appsettings.json", optional: false)
                 .Build();
-
-            _configuration = configBuilder;
 
             // LoadSettings may replace this with the saved folder.
             _folder = _configuration["ExportFolder"];
@@ -75,7 +72,7 @@ namespace Tf_Wpf_OmegaCsv_Client
         {
             try
             {
-                var loginService = new Tf_Wpf_OmegaCsv_Client.Services.LoginService(_configuration);
+                var loginService = new LoginService(_configuration);
                 _jwtToken = await loginService.LoginAsync(UserBox.Text, PwBox.Password);
 
                 StatusText.Text = "Inloggning lyckades 👍";
